@@ -581,7 +581,7 @@ internal partial class Module1
     [System.Security.SecurityCritical]
     internal static unsafe void OnDefaultAppDomainFailed(LanguageSupport* self)
     {
-        SetErrorMessage((GcHandleSlot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        init_StringHolder((GcHandleSlot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         InitializeDefaultAppDomain();
     }
 
@@ -589,7 +589,7 @@ internal partial class Module1
     [System.Security.SecurityCritical]
     internal static unsafe void OnUnloadRegistrationFailed(LanguageSupport* self)
     {
-        SetErrorMessage((GcHandleSlot*)self, "The C++ module failed to load during registration for the unload events.\n");
+        init_StringHolder((GcHandleSlot*)self, "The C++ module failed to load during registration for the unload events.\n");
         RegisterUninitializeHandler(OnModuleUnload);
     }
 
@@ -678,7 +678,7 @@ internal partial class Module1
     [System.Security.SecurityCritical]
     internal static unsafe void FreeSupportHandle(LanguageSupport* self)
     {
-        FreeErrorMessageHandle((GcHandleSlot*)self);
+        destructCS_StringHolder((GcHandleSlot*)self);
     }
 
     [System.Runtime.ConstrainedExecution.ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -690,7 +690,7 @@ internal partial class Module1
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetErrorMessage((GcHandleSlot*)self, "The C++ module failed to load.\n");
+            init_StringHolder((GcHandleSlot*)self, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             // The empty try with the work in finally keeps the increment and the flag together; a
             // thread abort cannot land between them, so flag is true exactly when the count was
@@ -715,7 +715,7 @@ internal partial class Module1
             }
             // The message is read back from the slot, so it names the last stage reached before
             // the failure.
-            ThrowModuleLoadExceptionWithInner(GetErrorMessage((GcHandleSlot*)self), innerException);
+            ThrowModuleLoadExceptionWithInner(dt_StringHolder((GcHandleSlot*)self), innerException);
         }
         catch
         {
@@ -723,7 +723,7 @@ internal partial class Module1
             {
                 HandleUnloadFailure(self, null);
             }
-            ThrowModuleLoadExceptionWithInner(GetErrorMessage((GcHandleSlot*)self), null);
+            ThrowModuleLoadExceptionWithInner(dt_StringHolder((GcHandleSlot*)self), null);
         }
     }
 

@@ -27,12 +27,12 @@ internal partial class Module1
     {
       // The model id is converted first. If either conversion throws, the access check is skipped
       // and the result remains false.
-      Guid _modelId = ToManagedGuid(CreateGuidValue(modelId));
-      hasAccess = SynchronousManagementClientAccess.HasModelAccess(ToManagedGuid(CreateGuidValue(projectId)), _modelId);
+      Guid _modelId = ToManaged(CreateGuidValue(modelId));
+      hasAccess = SynchronousManagementClientAccess.HasModelAccess(ToManaged(CreateGuidValue(projectId)), _modelId);
     }
     catch (Exception ex)
     {
-      ReportManagedException(ex);
+      ReportException(ex);
       // The exception is first reported and then handled. Both run before false is returned.
       HandleManagedException(ex);
     }
