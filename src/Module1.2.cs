@@ -206,7 +206,7 @@ internal partial class Module1
         RequestFileSource requestFileSource = new RequestFileSource();
         try
         {
-            requestFileSource.openPermissionSource(path, permissionsFormatVersion, SourceOption.Read, readOnly: false);
+            requestFileSource.openPermissionSource(path, permissionsFormatVersion, SourceOption.Read, readOnly: true);
             requestFileSource.readAll(requestsPack);
         }
         finally

@@ -67,6 +67,7 @@ public unsafe class DataTests
         Assert.Equal(ModelDataResourceType.Unknown, Module1.ToResourceType(&type));
 
         Assert.Equal(1, Module1.ToNative(new DateTime(1970, 1, 1, 0, 0, 1, 500, DateTimeKind.Utc)));
+        Assert.Equal(-1, Module1.ToNative(new DateTime(1969, 12, 31, 23, 59, 59, DateTimeKind.Utc)));
         UserID user = default;
         Assert.Equal(7, Module1.ToNative(&user, new UserId(7))->Value);
     }

@@ -51,6 +51,8 @@ public unsafe class PermissionFileTests
         PermissionRecord[] records = TwoRecords();
         pack.Requests.AddRange(records);
         Module1.WriteRequestsPack(path, pack, Version);
+        // A reader needs no write access: a read-only file is read too.
+        File.SetAttributes(new string(Module1.GetAStringChars(path)), FileAttributes.ReadOnly);
         AssertSameRecords(records, Module1.ReadRequestsPack(path, Version).Requests);
     }
 
