@@ -324,12 +324,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void FreeServerHandleA(ServerHandleA* handle)
+    internal static unsafe void FreeServerHandle(ServerHandle* handle)
     {
         delete(*(void**)handle);
     }
 
-    internal static unsafe void CloseServerHandleB(ServerHandleB* handle)
+    internal static unsafe void ReleaseExceptionBufferHandle(ExceptionBufferHandle* handle)
     {
         ReleaseExceptionBuffer(*(void**)handle);
     }
@@ -543,37 +543,37 @@ internal partial class Module1
         return StartupCompleted;
     }
 
-    internal static void ResetPendingCount()
+    internal static void ResetModuleLoaded()
     {
-        ProgressTotalSteps = 0;
+        ModuleLoaded = 0;
     }
 
-    internal static void ResetLockCount()
+    internal static void ResetUnloadStarted()
     {
-        ProgressStepIndex = 0;
+        UnloadStarted = 0;
     }
 
-    internal static void ClearPendingFlag()
+    internal static void ClearIsInitialized()
     {
         IsInitialized = false;
     }
 
-    internal static void ResetProgressA()
+    internal static void ResetCurrentProgressState()
     {
         CurrentProgressState = Progress.State.Uninitialized;
     }
 
-    internal static void ResetProgressI()
+    internal static void ResetPendingProgressState()
     {
         PendingProgressState = Progress.State.Uninitialized;
     }
 
-    internal static void ResetProgressQ()
+    internal static void ResetFinalProgressState()
     {
         FinalProgressState = Progress.State.Uninitialized;
     }
 
-    internal static void ResetProgressF()
+    internal static void ResetPreviousProgressState()
     {
         PreviousProgressState = Progress.State.Uninitialized;
     }
@@ -622,10 +622,10 @@ internal partial class Module1
     [System.Runtime.ConstrainedExecution.ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     internal static void OnModuleUnload(object source, EventArgs arguments)
     {
-        // The exchange sets ProgressStepIndex to 1 and returns the old value, so only the first
+        // The exchange sets UnloadStarted to 1 and returns the old value, so only the first
         // caller to arrive while it is 0 runs the exit callbacks; later unload events for the same
         // module do nothing.
-        if (ProgressTotalSteps != 0 && Interlocked.Exchange(ref ProgressStepIndex, 1) == 0)
+        if (ModuleLoaded != 0 && Interlocked.Exchange(ref UnloadStarted, 1) == 0)
         {
             // Take the decrement result before running the app-domain callback so the process-wide
             // callback runs only when this was the last counted reference, even if the callback
@@ -775,19 +775,19 @@ internal partial class Module1
         if (!HasStoredValue())
         {
             StoreValue(new object());
-            ThreadLocalSlot = 0;
+            CriticalSectionDepth = 0;
         }
         // The depth counts nested entries. For example, two Begin calls followed by two End calls
         // bring it to 0 and release the stored object only on the last End.
-        ThreadLocalSlot++;
+        CriticalSectionDepth++;
     }
 
     [DebuggerStepThrough]
     [System.Security.SecurityCritical]
     internal static void EndCriticalSection()
     {
-        ThreadLocalSlot--;
-        if (ThreadLocalSlot == 0)
+        CriticalSectionDepth--;
+        if (CriticalSectionDepth == 0)
         {
             ReleaseStoredValue();
         }

@@ -29,8 +29,8 @@ internal struct CheckoutRelinquishUpdatesRef { internal long Slot; }
 internal struct CheckoutElementUpdatesRef { internal long Slot; }
 internal struct GrantDenyUpdatesRef { internal long Slot; }
 internal struct ModelSessionSlot { internal long Slot; }
-internal struct ServerHandleA { internal long Slot; }
-internal struct ServerHandleB { internal long Slot; }
+internal struct ServerHandle { internal long Slot; }
+internal struct ExceptionBufferHandle { internal long Slot; }
 internal struct HandleValueSlot { internal long Slot; }
 internal struct IteratorValue { internal long Slot; }
 internal struct IteratorValueAlt { internal long Slot; }

@@ -14,15 +14,15 @@ internal partial class Module1
     internal static bool NativeStartupOwned;
     internal static bool StartupCompleted;
     internal static bool IsInitialized;
-    internal static int ProgressTotalSteps;
-    internal static int ProgressStepIndex;
+    internal static int ModuleLoaded;
+    internal static int UnloadStarted;
     internal static int ModuleReferenceCount;
     internal static Progress.State CurrentProgressState;
     internal static Progress.State PendingProgressState;
     internal static Progress.State FinalProgressState;
     internal static Progress.State PreviousProgressState;
     internal static unsafe void* EncodedHandle;
-    internal static int ThreadLocalSlot;
+    internal static int CriticalSectionDepth;
     internal static unsafe delegate*<void>* _onexit_m_appdomain_lock_held;
     internal static unsafe delegate*<void>* _onexit_m_appdomain_module_lock_held;
     internal static ulong _onexit_t_size_m_appdomain_lock_held;
@@ -120,7 +120,7 @@ internal partial class Module1
         AppDomainInitialized = true;
         RegisterAtExit();
         OnUnloadRegistrationFailed(self);
-        ProgressTotalSteps = 1;
+        ModuleLoaded = 1;
         StartupCompleted = true;
     }
 

@@ -20,7 +20,7 @@ public unsafe class ModuleTests
     // Loads the module again after a test unloaded it, as the start does.
     private static void Reload()
     {
-        Module1.ResetLockCount();
+        Module1.ResetUnloadStarted();
         LanguageSupport support;
         Module1.InitializeSupportHandle(&support);
         try
