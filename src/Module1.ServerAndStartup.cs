@@ -20,8 +20,6 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void AssignWithCleanup(RequestGUID* _Ptr, RequestGUID* _Val)
     {
-        RequestGUID* target = _Ptr;
-        void* memory = _Ptr;
         bool completed = false;
         try
         {
@@ -37,7 +35,7 @@ internal partial class Module1
             {
                 // Only the failure path frees the memory, because on success the caller keeps
                 // ownership of the assigned object.
-                delete((void*)target, memory);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -100,7 +98,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)memory);
+                delete(memory);
             }
         }
         // The result may be null when the allocation failed, so callers must check it.
@@ -110,14 +108,14 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool IsWellFormedServerName(DLLAccess_RSCloudClientInteropImpl* self, AString* targetNode)
     {
-        return SharedUtils.isWellFormedServerName(new string((GetAStringChars(targetNode))));
+        return SharedUtils.isWellFormedServerName(new string(GetAStringChars(targetNode)));
     }
 
     internal static unsafe void WriteUserTable(AString* filePath, UserTable userTable, PermissionsFormatVersion permissionsFormatVersion)
     {
         // The native string is copied into a managed string before the file is opened, so the
         // AString only needs to stay valid for this call.
-        string path = new string((GetAStringChars(filePath)));
+        string path = new string(GetAStringChars(filePath));
         UserFileSource userFileSource = new UserFileSource();
         try
         {
@@ -132,11 +130,10 @@ internal partial class Module1
 
     internal static unsafe UserTable ReadUserTable(AString* filePath, PermissionsFormatVersion permissionsFormatVersion)
     {
-        UserTable userTable = null;
         // Starts from an empty table, so a file with no users comes back as an empty table rather
         // than null.
-        userTable = new UserTable();
-        string path = new string((GetAStringChars(filePath)));
+        UserTable userTable = new UserTable();
+        string path = new string(GetAStringChars(filePath));
         UserFileSource userFileSource = new UserFileSource();
         try
         {
@@ -152,7 +149,7 @@ internal partial class Module1
 
     internal static unsafe void WriteWorksetRecords(AString* filePath, ICollection<PermissionRecord> worksetCheckouts, PermissionsFormatVersion permissionsFormatVersion)
     {
-        string path = new string((GetAStringChars(filePath)));
+        string path = new string(GetAStringChars(filePath));
         WorksetPermissionFileSource worksetPermissionFileSource = new WorksetPermissionFileSource();
         try
         {
@@ -169,7 +166,7 @@ internal partial class Module1
     {
         // Starts from an empty list, so a file with no records comes back empty rather than null.
         List<PermissionRecord> list = new List<PermissionRecord>();
-        string path = new string((GetAStringChars(filePath)));
+        string path = new string(GetAStringChars(filePath));
         WorksetPermissionFileSource worksetPermissionFileSource = new WorksetPermissionFileSource();
         try
         {
@@ -185,7 +182,7 @@ internal partial class Module1
 
     internal static unsafe void WriteRequestsPack(AString* filePath, RequestsPack requestsPack, PermissionsFormatVersion permissionsFormatVersion)
     {
-        string path = new string((GetAStringChars(filePath)));
+        string path = new string(GetAStringChars(filePath));
         RequestFileSource requestFileSource = new RequestFileSource();
         try
         {
@@ -202,7 +199,7 @@ internal partial class Module1
     {
         // Starts from an empty pack, so a file with no requests comes back empty.
         RequestsPack requestsPack = new RequestsPack();
-        string path = new string((GetAStringChars(filePath)));
+        string path = new string(GetAStringChars(filePath));
         RequestFileSource requestFileSource = new RequestFileSource();
         try
         {
@@ -239,7 +236,6 @@ internal partial class Module1
         bool result = false;
         try
         {
-            arrayList = null;
             // The returned flag is passed back as is; the list is copied only when it has entries.
             result = DataStorageClient.ServerInfo.RevitServerHostNodes(ref arrayList);
             if (arrayList.Count > 0)
@@ -260,7 +256,6 @@ internal partial class Module1
         ArrayList arrayList = null;
         try
         {
-            arrayList = null;
             // The nodes are copied only when the query succeeds; an exception is reported and
             // gives false.
             if (DataStorageClient.ServerInfo.RevitServerNodes(ref arrayList))
@@ -288,7 +283,7 @@ internal partial class Module1
         try
         {
             // A host that cannot be reached, or any exception during the check, gives false.
-            return DataStorageClient.DataStorageDataClient.IsServiceAlive(new string((GetAStringChars(revitServerHost))));
+            return DataStorageClient.DataStorageDataClient.IsServiceAlive(new string(GetAStringChars(revitServerHost)));
         }
         catch (Exception ex)
         {
@@ -320,7 +315,7 @@ internal partial class Module1
         if (ptr != null)
         {
             ReleaseModelSessionToken(ptr);
-            delete((void*)ptr);
+            delete(ptr);
         }
     }
 
@@ -340,9 +335,8 @@ internal partial class Module1
     {
         // The slot holds a GCHandle stored as a 64-bit integer. The handle is freed first and the
         // slot is then zeroed, so a second free sees 0 instead of a stale handle.
-        IntPtr intptr = new IntPtr(*(long*)handle);
-        GCHandle gCHandle = (GCHandle)intptr;
-        gCHandle.Free();
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
+        gcHandle.Free();
         *(long*)handle = 0L;
     }
 
@@ -352,74 +346,66 @@ internal partial class Module1
     {
         // The handle is reused and only its target is replaced, so the slot value stays the same
         // and no handle is allocated.
-        IntPtr intptr = new IntPtr(*(long*)handle);
-        GCHandle gCHandle = (GCHandle)intptr;
-        gCHandle.Target = t;
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
+        gcHandle.Target = t;
         return handle;
     }
 
     [System.Security.SecuritySafeCritical]
     internal static unsafe ModelIdentity GetModelIdentityTarget(ModelIdentityHandle* handle)
     {
-        IntPtr intptr = new IntPtr(*(long*)handle);
-        GCHandle gCHandle = (GCHandle)intptr;
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
         // The cast throws InvalidCastException if the handle targets another type; a freed handle
         // must not be read.
-        return (ModelIdentity)gCHandle.Target;
+        return (ModelIdentity)gcHandle.Target;
     }
 
     [System.Security.SecurityCritical]
     [DebuggerStepThrough]
     internal static unsafe void FreeProductReleaseHandle(ProductReleaseHandle* handle)
     {
-        IntPtr intptr = new IntPtr(*(long*)handle);
-        GCHandle gCHandle = (GCHandle)intptr;
-        gCHandle.Free();
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
+        gcHandle.Free();
         *(long*)handle = 0L;
     }
 
     [System.Security.SecuritySafeCritical]
     internal static unsafe ProductReleaseVersion GetProductReleaseVersion(ProductReleaseHandle* handle)
     {
-        IntPtr intptr = new IntPtr(*(long*)handle);
-        GCHandle gCHandle = (GCHandle)intptr;
-        return (ProductReleaseVersion)gCHandle.Target;
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
+        return (ProductReleaseVersion)gcHandle.Target;
     }
 
     [System.Security.SecurityCritical]
     [DebuggerStepThrough]
     internal static unsafe void FreeDataFormatHandle(DataFormatHandle* handle)
     {
-        IntPtr intptr = new IntPtr(*(long*)handle);
-        GCHandle gCHandle = (GCHandle)intptr;
-        gCHandle.Free();
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
+        gcHandle.Free();
         *(long*)handle = 0L;
     }
 
     [System.Security.SecuritySafeCritical]
     internal static unsafe DataFormatVersion GetDataFormatVersion(DataFormatHandle* handle)
     {
-        IntPtr intptr = new IntPtr(*(long*)handle);
-        GCHandle gCHandle = (GCHandle)intptr;
-        return (DataFormatVersion)gCHandle.Target;
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
+        return (DataFormatVersion)gcHandle.Target;
     }
 
     [System.Security.SecurityCritical]
     [DebuggerStepThrough]
     internal static unsafe void FreePermissionsFormatHandle(PermissionsFormatHandle* handle)
     {
-        IntPtr intptr = new IntPtr(*(long*)handle);
-        GCHandle gCHandle = (GCHandle)intptr;
-        gCHandle.Free();
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
+        gcHandle.Free();
         *(long*)handle = 0L;
     }
 
     [System.Security.SecuritySafeCritical]
     internal static unsafe PermissionsFormatVersion GetPermissionsFormatVersion(PermissionsFormatHandle* handle)
     {
-        IntPtr intptr = new IntPtr(*(long*)handle);
-        GCHandle gCHandle = (GCHandle)intptr;
-        return (PermissionsFormatVersion)gCHandle.Target;
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
+        return (PermissionsFormatVersion)gcHandle.Target;
     }
 
     internal static unsafe void ReleaseHandleValue(HandleValueSlot* slot)
@@ -468,7 +454,6 @@ internal partial class Module1
     /// </summary>
     internal static unsafe AString* AppendStringContent(AString* self, string pString)
     {
-        AStringBuilder* ptr = (AStringBuilder*)self;
         bool completed = false;
         try
         {
@@ -482,7 +467,7 @@ internal partial class Module1
         {
             if (!completed)
             {
-                delete((void*)ptr, (void*)self);
+                delete(self, self);
             }
         }
         return self;

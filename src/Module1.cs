@@ -478,7 +478,7 @@ internal partial class Module1
       // Internal resources are released before the memory is freed. Reversing the order would mean
       // reading freed memory.
       ReleasePermissionsUpdates(updates);
-      delete((void*)updates);
+      delete(updates);
     }
   }
 
@@ -488,7 +488,7 @@ internal partial class Module1
     if (updates != null)
     {
       ReleasePermissionsUpdates(updates);
-      delete((void*)updates);
+      delete(updates);
     }
   }
 
@@ -498,7 +498,7 @@ internal partial class Module1
     if (updates != null)
     {
       ReleaseCheckoutPermissionsUpdates(updates);
-      delete((void*)updates);
+      delete(updates);
     }
   }
 
@@ -508,7 +508,7 @@ internal partial class Module1
     if (updates != null)
     {
       ReleaseGrantDenyPermissionsUpdates(updates);
-      delete((void*)updates);
+      delete(updates);
     }
   }
 
@@ -525,7 +525,7 @@ internal partial class Module1
     if (updates != null)
     {
       ReleaseCheckoutElementPermissionUpdates(updates);
-      delete((void*)updates);
+      delete(updates);
     }
   }
 
@@ -851,7 +851,7 @@ internal partial class Module1
     if (updates != null)
     {
       ReleaseCheckoutPermissionsUpdates(updates);
-      delete((void*)updates);
+      delete(updates);
     }
   }
 
@@ -861,7 +861,7 @@ internal partial class Module1
     if (updates != null)
     {
       ReleaseCheckoutElementPermissionUpdates(updates);
-      delete((void*)updates);
+      delete(updates);
     }
   }
 
@@ -871,7 +871,7 @@ internal partial class Module1
     if (updates != null)
     {
       ReleaseGrantDenyPermissionsUpdates(updates);
-      delete((void*)updates);
+      delete(updates);
     }
   }
 
