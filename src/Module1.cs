@@ -828,13 +828,12 @@ internal partial class Module1
 
   internal static long ToNative(DateTime managedDateTime)
   {
-    DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
     // A date before the epoch gives negative ticks and so a negative second count.
-    TimeSpan elapsed = managedDateTime.Subtract(epoch);
+    TimeSpan elapsed = managedDateTime.Subtract(DateTime.UnixEpoch);
     // Whole seconds since 1970-01-01 UTC. TimeSpan ticks are 100 ns, so dividing by 10,000,000
     // gives seconds, for example 1.5 s elapsed is 15,000,000 ticks and yields 1. A local or
     // unspecified time is subtracted as if it were UTC, because Subtract ignores the Kind.
-    return elapsed.Ticks / 10000000L;
+    return elapsed.Ticks / TimeSpan.TicksPerSecond;
   }
 
   internal static unsafe UserID* ToNative(UserID* this_, UserId managedUserId)
