@@ -515,9 +515,9 @@ internal partial class Module1
 
     [return: MarshalAs(UnmanagedType.U1)]
     [System.Security.SecuritySafeCritical]
-    internal static bool ShouldRunStartupCleanup()
+    internal static bool ShouldRunStartup()
     {
-        // Cleanup is needed when the process scope is active but not yet initialized, or when the
+        // Start-up is needed when the process scope is active but not yet initialized, or when the
         // app-domain scope is active, not yet initialized, and native start-up has not begun.
         return (CheckProcessScope() && !ProcessInitialized) || (CheckAppDomainScope() && !AppDomainInitialized && __native_startup_state == __enative_startup_state.__uninitialized);
     }
@@ -564,7 +564,7 @@ internal partial class Module1
     }
 
     [System.Security.SecurityCritical]
-    internal static unsafe void OnDefaultAppDomainFailed(LanguageSupport* self)
+    internal static unsafe void EnsureDefaultAppDomain(LanguageSupport* self)
     {
         init_StringHolder((GcHandleSlot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         InitializeDefaultAppDomain();
@@ -572,7 +572,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void OnUnloadRegistrationFailed(LanguageSupport* self)
+    internal static unsafe void RegisterModuleUnload(LanguageSupport* self)
     {
         init_StringHolder((GcHandleSlot*)self, "The C++ module failed to load during registration for the unload events.\n");
         RegisterUninitializeHandler(OnModuleUnload);
@@ -627,7 +627,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     [System.Security.SecurityCritical]
     [System.Runtime.ConstrainedExecution.ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void HandleUnloadFailure(LanguageSupport* self, Exception innerException)
+    internal static unsafe void HandleLoadFailure(LanguageSupport* self, Exception innerException)
     {
         try
         {
@@ -696,7 +696,7 @@ internal partial class Module1
             // decrement a count this call never took.
             if (flag)
             {
-                HandleUnloadFailure(self, innerException);
+                HandleLoadFailure(self, innerException);
             }
             // The message is read back from the slot, so it names the last stage reached before
             // the failure.
@@ -706,7 +706,7 @@ internal partial class Module1
         {
             if (flag)
             {
-                HandleUnloadFailure(self, null);
+                HandleLoadFailure(self, null);
             }
             ThrowModuleLoadExceptionWithInner(dt_StringHolder((GcHandleSlot*)self), null);
         }
@@ -725,7 +725,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe ValueType GetStoredValueType()
+    internal static unsafe ValueType GetStoredHandle()
     {
         // Null means nothing has been stored yet, and the caller then gets null.
         if (EncodedHandle != null)

@@ -482,7 +482,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void DeletePermissionsUpdatesRecord(MarkerRecord* this_)
+  internal static unsafe void DeletePermissionsUpdatesRecord(PermissionsUpdatesRecord* this_)
   {
     PermissionsUpdates* updates = (PermissionsUpdates*)*(long*)this_;
     if (updates != null)
@@ -492,7 +492,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void DeleteCheckoutRelinquishRecord(HandleRecord* this_)
+  internal static unsafe void DeleteCheckoutRelinquishRecord(CheckoutRelinquishRecord* this_)
   {
     CheckoutAndRelinquishWorksetsPermissionsUpdates* updates = (CheckoutAndRelinquishWorksetsPermissionsUpdates*)*(long*)this_;
     if (updates != null)
@@ -502,7 +502,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void DeleteGrantDenyRecord(LeaseRecord* this_)
+  internal static unsafe void DeleteGrantDenyRecord(GrantDenyRecord* this_)
   {
     GrantDenyRequestsPermissionsUpdates* updates = (GrantDenyRequestsPermissionsUpdates*)*(long*)this_;
     if (updates != null)
@@ -519,7 +519,7 @@ internal partial class Module1
     delete((void*)*(long*)this_);
   }
 
-  internal static unsafe void DeleteCheckoutElementRecord(TokenRecord* this_)
+  internal static unsafe void DeleteCheckoutElementRecord(CheckoutElementRecord* this_)
   {
     CheckoutElementPermissionUpdates* updates = (CheckoutElementPermissionUpdates*)*(long*)this_;
     if (updates != null)

@@ -20,11 +20,11 @@ internal struct ProductReleaseHandle { internal long Slot; }
 internal struct DataFormatHandle { internal long Slot; }
 internal struct PermissionsFormatHandle { internal long Slot; }
 internal struct PermissionsUpdatesHandle { internal long Slot; }
-internal struct MarkerRecord { internal long Slot; }
-internal struct HandleRecord { internal long Slot; }
-internal struct LeaseRecord { internal long Slot; }
+internal struct PermissionsUpdatesRecord { internal long Slot; }
+internal struct CheckoutRelinquishRecord { internal long Slot; }
+internal struct GrantDenyRecord { internal long Slot; }
 internal struct RawHandle { internal long Slot; }
-internal struct TokenRecord { internal long Slot; }
+internal struct CheckoutElementRecord { internal long Slot; }
 internal struct CheckoutRelinquishUpdatesRef { internal long Slot; }
 internal struct CheckoutElementUpdatesRef { internal long Slot; }
 internal struct GrantDenyUpdatesRef { internal long Slot; }

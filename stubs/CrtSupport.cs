@@ -111,7 +111,7 @@ internal partial class Module1
 
     internal static unsafe void InitializeLanguageSupportCore(LanguageSupport* self)
     {
-        OnDefaultAppDomainFailed(self);
+        EnsureDefaultAppDomain(self);
         _initatexit_m();
         _initatexit_app_domain();
         __native_startup_state = __enative_startup_state.__initialized;
@@ -119,7 +119,7 @@ internal partial class Module1
         ProcessInitialized = true;
         AppDomainInitialized = true;
         RegisterAtExit();
-        OnUnloadRegistrationFailed(self);
+        RegisterModuleUnload(self);
         ModuleLoaded = 1;
         StartupCompleted = true;
     }
